@@ -100,7 +100,7 @@ namespace ZAliyunTool
             }
 
             //写入返回信息
-            string retPath = AppDomain.CurrentDomain.BaseDirectory + "\\UpdateFileCallback.txt";
+            string retPath = AppDomain.CurrentDomain.BaseDirectory + "/UpdateFileCallback.txt";
             FileStream stream = new FileStream(retPath, FileMode.Create);
             StreamWriter writer = new StreamWriter(stream);
             writer.Write(success);
@@ -114,8 +114,8 @@ namespace ZAliyunTool
         {
             try
             {
-                var ulogPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ke\\";
-                var ulogInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ke\\backCourse.ant";
+                var ulogPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/";
+                var ulogInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/backCourse.ant";
                 if (Directory.Exists(ulogPath) && File.Exists(ulogInfoPath))
                 {
                     String[] infos;
@@ -135,10 +135,10 @@ namespace ZAliyunTool
                         CourseName = infos[1];
                         //查询是否存在课程
                         string localCoursePath = "";
-                        localCoursePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ke\\Professional\\RecoverFile\\" + CourseName + "\\";
+                        localCoursePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/RecoverFile/" + CourseName + "/";
                         if (Directory.Exists(localCoursePath))
                         {
-                            string locaCachePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ke\\Professional\\CacheCourse\\bak\\";
+                            string locaCachePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/CacheCourse/bak/";
                             string bakFileName = CourseName + "(" + DateTime.Now.ToString("yyyy年MM月dd日HH时mm分ss秒") + ").zip";
                             //缓存地址创建
                             if (!Directory.Exists(locaCachePath))
@@ -207,7 +207,7 @@ namespace ZAliyunTool
             {
                 //++++++++++++++++记录日志数量+++++++++++++++++
                 //记录日志数量:如果存在则获取后直接删除文件
-                var ulogInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ke\\userLog.info";
+                var ulogInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/userLog.info";
                 if (File.Exists(ulogInfoPath))
                 {
                     var allInfo = "";
@@ -249,7 +249,7 @@ namespace ZAliyunTool
                 // 创建OssClient实例。
                 var client = new OssClient(new Uri(endPoint), ak, sk, ClientConfiguration);
                 var dir = "log/" + ke_code.TrimEnd('/') + "/";
-                var localPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\KeLogs\\";
+                var localPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/KeLogs/";
                 if (!Directory.Exists(localPath))
                 {
                     return;
