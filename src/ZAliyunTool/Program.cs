@@ -36,6 +36,18 @@ namespace ZAliyunTool
             runString = runString.TrimEnd();
             var tempStr=runString;
             var tempArges = tempStr.Split('|');
+            //无参数时备份课程包
+            if (args.Length == 0)
+            {
+                BackCourse();
+                return;
+            }
+            //十个参数时上传日志文件
+            if (tempArges.Length == 10)
+            {
+                Update(args);
+                return;
+            }
             var domain = "http://" + tempArges[5];
             ProxyHost = tempArges[6];
 

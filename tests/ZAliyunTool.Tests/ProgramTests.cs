@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -67,6 +69,7 @@ namespace ZAliyunTool.Tests
             using (var process = Process.Start(info))
             {
                 Assert.True(process.WaitForExit(60000));
+                Assert.Equal(0, process.ExitCode);
             }
             return File.Exists(CallbackPath) ? File.ReadAllText(CallbackPath) : null;
         }
@@ -112,6 +115,61 @@ namespace ZAliyunTool.Tests
             File.WriteAllText(file, "经代理上传");
             Assert.Equal("1", Run(file + "|a/note.txt|ke|ak|sk|oss.invalid|127.0.0.1|" + port + "|user|pass|domain"));
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(Root, "ke/a/note.txt")));
+        }
+
+        [Fact]
+        public void LogUpload_PutsEveryLogFileUnderTheCodeAndDeletesThem()
+        {
+            Directory.CreateDirectory(Path.Combine(Home, "KeLogs"));
+            Directory.CreateDirectory(Path.Combine(Home, "Ke"));
+            File.WriteAllText(Path.Combine(Home, "KeLogs/a.log"), "第一条日志");
+            File.WriteAllText(Path.Combine(Home, "KeLogs/b.log"), "second");
+            File.WriteAllText(Path.Combine(Home, "Ke/userLog.info"), "http://127.0.0.1:" + port + "/count");
+            Assert.Null(Run("K01/|logs|ak|sk|127.0.0.1:" + port + "|||||"));
+            Assert.Equal("第一条日志", File.ReadAllText(Path.Combine(Root, "logs/log/K01/a.log")));
+            Assert.Equal("second", File.ReadAllText(Path.Combine(Root, "logs/log/K01/b.log")));
+            Assert.False(Directory.Exists(Path.Combine(Home, "KeLogs")));
+            Assert.False(File.Exists(Path.Combine(Home, "Ke/userLog.info")));
+            // 没有 KeLogs 时安静结束
+            Assert.Null(Run("K02|logs|ak|sk|127.0.0.1:" + port + "|||||"));
+            Assert.False(Directory.Exists(Path.Combine(Root, "logs/log/K02")));
+        }
+
+        [Fact]
+        public void CourseBackup_ZipsTheCourseAndDeletesOldBackups()
+        {
+            var bak = Path.Combine(Home, "Ke/Professional/CacheCourse/bak");
+            Directory.CreateDirectory(Path.Combine(Home, "Ke"));
+            // 课程不存在时不备份
+            File.WriteAllText(Path.Combine(Home, "Ke/backCourse.ant"), "/usr/bin/7z|Missing");
+            Assert.Null(Run(null));
+            Assert.False(Directory.Exists(bak));
+            var course = Directory.CreateDirectory(Path.Combine(Home, "Ke/Professional/RecoverFile/Math")).FullName;
+            File.WriteAllText(Path.Combine(course, "a.txt"), "one");
+            File.WriteAllText(Path.Combine(course, "b.dat"), "two");
+            var old = Path.Combine(Directory.CreateDirectory(bak).FullName, "Math(old).zip");
+            File.WriteAllText(old, "");
+            File.SetLastWriteTime(old, DateTime.Now.AddDays(-8));
+            File.WriteAllText(Path.Combine(Home, "Ke/backCourse.ant"), "/usr/bin/7z|Math");
+            Assert.Null(Run(null));
+            Assert.False(File.Exists(old));
+            // 打包程序不被等待，轮询新的备份
+            string names = null;
+            for (var i = 0; i < 100 && names != "a.txt,b.dat"; i++)
+            {
+                Thread.Sleep(100);
+                try
+                {
+                    using (var zip = ZipFile.OpenRead(Directory.GetFiles(bak).Single()))
+                    {
+                        names = string.Join(",", zip.Entries.Select(e => e.FullName).OrderBy(n => n));
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            Assert.Equal("a.txt,b.dat", names);
         }
     }
 }
