@@ -34,8 +34,7 @@ namespace ZAliyunTool
                 runString += tempArgs + " ";
             }
             runString = runString.TrimEnd();
-            var tempStr=runString;
-            var tempArges = tempStr.Split('|');
+            var tempArges = runString.Split('|');
             //无参数时备份课程包
             if (args.Length == 0)
             {
@@ -102,7 +101,7 @@ namespace ZAliyunTool
                 objectMetadata.ContentType = "application/octet-stream";
                 using (var fs = localFile.OpenRead())
                 {
-                    var result = client.PutObject(bucketName, webFilePath, fs, objectMetadata);
+                    client.PutObject(bucketName, webFilePath, fs, objectMetadata);
                 }
 
                 success = "1";
@@ -146,8 +145,7 @@ namespace ZAliyunTool
                         CompressionPath = infos[0];
                         CourseName = infos[1];
                         //查询是否存在课程
-                        string localCoursePath = "";
-                        localCoursePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/RecoverFile/" + CourseName + "/";
+                        string localCoursePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/RecoverFile/" + CourseName + "/";
                         if (Directory.Exists(localCoursePath))
                         {
                             string locaCachePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/CacheCourse/bak/";
@@ -202,8 +200,7 @@ namespace ZAliyunTool
                 runString += tempArgs + " ";
             }
             runString = runString.TrimEnd(' ');
-            var tempStr = runString;
-            var tempArges = tempStr.Split('|');
+            var tempArges = runString.Split('|');
             var ke_code = tempArges[0];
             var bucketName = tempArges[1];
             var ak = tempArges[2];
@@ -278,7 +275,7 @@ namespace ZAliyunTool
                     objectMetadata.ContentType = "text/plain";
                     using (var fs = tempfile.OpenRead())
                     {
-                        var result = client.PutObject(bucketName, dir + tempfile.Name, fs, objectMetadata);
+                        client.PutObject(bucketName, dir + tempfile.Name, fs, objectMetadata);
                     }
                 }
 
