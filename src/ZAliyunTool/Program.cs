@@ -29,7 +29,7 @@ namespace ZAliyunTool
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             String runString = "";
-            foreach (var tempArgs in args)
+            foreach (var tempArgs in argx)
             {
                 runString += tempArgs + " ";
             }
@@ -47,14 +47,14 @@ namespace ZAliyunTool
                 Update(args);
                 return;
             }
-            var domain = "http://" + tempArges[5];
+            var endPoint = "http://" + tempArges[5];
             ProxyHost = tempArges[6];
 
             ProxyPort = tempArges[7];
             ProxyUserName = tempArges[8];
             ProxyPassword = tempArges[9];
             ProxyDomain = tempArges[10];
-            UpdateSingleFile(tempArges[0], tempArges[1], tempArges[2], tempArges[3], tempArges[4], domain);
+            UpdateSingleFile(tempArges[0], tempArges[1], tempArges[2], tempArges[3], tempArges[4], endPoint);
         }
         /// <summary>
         /// 此方法能够用于实现不超过5G文件的单次上传功能
@@ -125,15 +125,15 @@ namespace ZAliyunTool
         {
             try
             {
-                var ulogPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/";
-                var ulogInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/backCourse.ant";
-                if (Directory.Exists(ulogPath) && File.Exists(ulogInfoPath))
+                var kePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/";
+                var backCourseInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/backCourse.ant";
+                if (Directory.Exists(kePath) && File.Exists(backCourseInfoPath))
                 {
                     String[] infos;
                     // 将备课包进行打包
                     String CourseName = "";
                     String CompressionPath = "";
-                    using (var fs = File.Open(ulogInfoPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (var fs = File.Open(backCourseInfoPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         var sr = new StreamReader(fs);
                         var configInfo = sr.ReadToEnd();
@@ -156,8 +156,8 @@ namespace ZAliyunTool
                                 Directory.CreateDirectory(locaCachePath);
                             }
                             //将七天前的备份数据直接删除
-                            var deleteFileLogs = Directory.EnumerateFiles(locaCachePath).Where(p => new System.IO.FileInfo(p).CreationTime.AddDays(7) < DateTime.Now).ToList();
-                            foreach (String deleteItem in deleteFileLogs)
+                            var deleteFiles = Directory.EnumerateFiles(locaCachePath).Where(p => new System.IO.FileInfo(p).CreationTime.AddDays(7) < DateTime.Now).ToList();
+                            foreach (String deleteItem in deleteFiles)
                             {
                                 try
                                 {
