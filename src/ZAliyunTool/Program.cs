@@ -29,7 +29,7 @@ namespace ZAliyunTool
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             String runString = "";
-            foreach (var tempArgs in argx)
+            foreach (var tempArgs in args)
             {
                 runString += tempArgs + " ";
             }
@@ -148,15 +148,15 @@ namespace ZAliyunTool
                         string localCoursePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/RecoverFile/" + CourseName + "/";
                         if (Directory.Exists(localCoursePath))
                         {
-                            string locaCachePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/CacheCourse/bak/";
+                            string localCachePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Ke/Professional/CacheCourse/bak/";
                             string bakFileName = CourseName + "(" + DateTime.Now.ToString("yyyy年MM月dd日HH时mm分ss秒") + ").zip";
                             //缓存地址创建
-                            if (!Directory.Exists(locaCachePath))
+                            if (!Directory.Exists(localCachePath))
                             {
-                                Directory.CreateDirectory(locaCachePath);
+                                Directory.CreateDirectory(localCachePath);
                             }
                             //将七天前的备份数据直接删除
-                            var deleteFiles = Directory.EnumerateFiles(locaCachePath).Where(p => new System.IO.FileInfo(p).CreationTime.AddDays(7) < DateTime.Now).ToList();
+                            var deleteFiles = Directory.EnumerateFiles(localCachePath).Where(p => new System.IO.FileInfo(p).CreationTime.AddDays(7) < DateTime.Now).ToList();
                             foreach (String deleteItem in deleteFiles)
                             {
                                 try
@@ -172,7 +172,7 @@ namespace ZAliyunTool
 
                             Proc.StartInfo.FileName = CompressionPath;
 
-                            Proc.StartInfo.Arguments = "a \"" + locaCachePath + bakFileName + "\" *.*";
+                            Proc.StartInfo.Arguments = "a \"" + localCachePath + bakFileName + "\" *.*";
 
                             Proc.StartInfo.WorkingDirectory = localCoursePath;
 
@@ -192,10 +192,10 @@ namespace ZAliyunTool
         /// <summary>
         /// 上传日志文件
         /// </summary>
-        private static void Update(string[] argx)
+        private static void Update(string[] args)
         {
             String runString = "";
-            foreach (var tempArgs in argx)
+            foreach (var tempArgs in args)
             {
                 runString += tempArgs + " ";
             }
